@@ -17,7 +17,7 @@ namespace SalesGUARD.Services
     public static class InvoiceRenderer
     {
         /// <summary>Feuille de style commune : page A4, zones, typographie.</summary>
-        private const string Base = @"
+        internal const string Base = @"
 *{box-sizing:border-box}
 body{margin:0;background:#eceff3;font-size:13px;line-height:1.5;color:#1c2430}
 .page{width:210mm;min-height:297mm;margin:24px auto;padding:18mm 16mm;background:#fff;
@@ -65,6 +65,10 @@ footer{margin-top:34px;padding-top:12px;font-size:10.5px;color:#7b8794;text-alig
             return path;
         }
 
+        /// <summary>Script d'impression automatique au chargement (versions imprimables).</summary>
+        internal const string PrintScript =
+            "<script>window.onload=function(){setTimeout(function(){window.print();},250);};</script>";
+
         /// <summary>
         /// Variante prête à imprimer : appelle window.print()
         /// automatiquement au chargement.
@@ -74,9 +78,8 @@ footer{margin-top:34px;padding-top:12px;font-size:10.5px;color:#7b8794;text-alig
             string html = Render(c, f);
             // Insertion avant </body> d'un déclenchement d'impression automatique.
             html = html.Contains("</body>")
-                ? html.Replace("</body>",
-                    "<script>window.onload=function(){setTimeout(function(){window.print();},250);};</script></body>")
-                : html + "<script>window.onload=function(){setTimeout(function(){window.print();},250);};</script>";
+                ? html.Replace("</body>", PrintScript + "</body>")
+                : html + PrintScript;
 
             string path = Path.Combine(Path.GetTempPath(), "salesguard-facture-pdf.html");
             File.WriteAllText(path, html, new UTF8Encoding(true));
@@ -179,7 +182,7 @@ footer{margin-top:34px;padding-top:12px;font-size:10.5px;color:#7b8794;text-alig
         // ------------------------------------------------------------------
 
         /// <summary>Identité de l'émetteur : logo, raison sociale, coordonnées.</summary>
-        private static string BlocEmetteur(Company c, bool avecLogo = true)
+        internal static string BlocEmetteur(Company c, bool avecLogo = true)
         {
             var sb = new StringBuilder();
             if (avecLogo)
@@ -218,7 +221,7 @@ footer{margin-top:34px;padding-top:12px;font-size:10.5px;color:#7b8794;text-alig
         }
 
         /// <summary>Mentions légales de bas de page.</summary>
-        private static string PiedLegal(Company c)
+        internal static string PiedLegal(Company c)
         {
             var mentions = new List<string>();
             if (c.RegistryId.Length > 0) mentions.Add("N° d'entreprise " + E(c.RegistryId));
@@ -256,7 +259,16 @@ footer{margin-top:34px;padding-top:12px;font-size:10.5px;color:#7b8794;text-alig
         /// Épuré : le logo à gauche, l'intitulé « Facture » à droite, sur un
         /// fond blanc. Le titre est fin et espacé, les filets sont discrets.
         /// </summary>
-        private static string Epure(Company c, Invoice f, string corps) => Doc(f, @"
+        private static string Epure(Company c, Invoice f, string corps) => Doc(f, EpureCss,
+            "<div class=\"tete\">" +
+              $"<div>{BlocEmetteur(c)}</div>" +
+              $"<div style=\"text-align:right\"><div class=\"titre\">Facture</div>{Meta(f)}</div>" +
+            "</div>" +
+            $"<div class=\"parties\"><div></div>{BlocClient(f)}</div>" +
+            corps + PiedLegal(c));
+
+        /// <summary>Feuille de la charte Épuré, reprise par le devis.</summary>
+        internal const string EpureCss = @"
 .page{padding:22mm 18mm}
 .tete{display:flex;justify-content:space-between;align-items:flex-start;
       padding-bottom:16px;border-bottom:1px solid #d6dce4}
@@ -268,13 +280,7 @@ footer{margin-top:34px;padding-top:12px;font-size:10.5px;color:#7b8794;text-alig
 table.lignes thead th{border-bottom:1px solid #d6dce4}
 table.lignes tbody tr{border-bottom:1px solid #eef1f5}
 table.totaux tr.ttc td{border-top:1px solid #1c2430}
-",
-            "<div class=\"tete\">" +
-              $"<div>{BlocEmetteur(c)}</div>" +
-              $"<div style=\"text-align:right\"><div class=\"titre\">Facture</div>{Meta(f)}</div>" +
-            "</div>" +
-            $"<div class=\"parties\"><div></div>{BlocClient(f)}</div>" +
-            corps + PiedLegal(c));
+";
 
         /// <summary>
         /// Bandeau : la raison sociale et l'intitulé « FACTURE » occupent une
@@ -387,7 +393,7 @@ $@"<!DOCTYPE html><html lang=""fr""><head><meta charset=""utf-8""><title>Facture
         }
 
         /// <summary>« 1 234,50 € » à la française.</summary>
-        private static string Money(decimal montant, string devise)
+        internal static string Money(decimal montant, string devise)
         {
             string symbole = devise switch
             {
@@ -401,13 +407,13 @@ $@"<!DOCTYPE html><html lang=""fr""><head><meta charset=""utf-8""><title>Facture
         }
 
         /// <summary>Quantité : sans décimale quand elle est entière.</summary>
-        private static string Nombre(double v) =>
+        internal static string Nombre(double v) =>
             v == Math.Floor(v)
                 ? ((long)v).ToString(CultureInfo.InvariantCulture)
                 : v.ToString("0.##", new CultureInfo("fr-FR"));
 
         /// <summary>Échappement HTML.</summary>
-        private static string E(string s) =>
+        internal static string E(string s) =>
             (s ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
     }
 }

@@ -338,6 +338,10 @@ public sealed class Loc : INotifyPropertyChanged
         ["CB.NewInvoice"]            = new("Nouvelle facture", "New invoice"),
         ["CB.ArchivedInvoices"]      = new("Factures archivées", "Archived invoices"),
         ["CB.Invoices"]              = new("Factures", "Invoices"),
+        ["CB.EmitTitle"]             = new("Émettre la facture", "Issue the invoice"),
+        ["CB.Emitted"]               = new("✓ Facture {0} émise.", "✓ Invoice {0} issued."),
+        ["CB.DeleteTitle"]           = new("Supprimer la facture", "Delete the invoice"),
+        ["CB.DeleteBody"]            = new("La facture {0} sera supprimée définitivement.", "Invoice {0} will be permanently deleted."),
 
         // QuotesPage
         ["Q.Title"]                  = new("Devis", "Quotes"),

@@ -63,7 +63,7 @@ namespace SalesGUARD.Views
             c.Currency = string.IsNullOrWhiteSpace(FCurrency.Text) ? "EUR" : FCurrency.Text.Trim();
             c.LateFee = FLateFee.Text.Trim(); c.Discount = FDiscount.Text.Trim();
             var libelle = FTrigger.SelectedItem as string ?? "";
-            c.InvoiceTrigger = InvoiceTriggers.All.FirstOrDefault(t => t.Label == libelle).Key ?? c.InvoiceTrigger;
+            c.InvoiceTrigger = InvoiceTriggers.All.FirstOrDefault(t => t.Label == libelle).Code ?? c.InvoiceTrigger;
             c.Template = (FTemplate.SelectedItem as InvoiceTemplate)?.Code ?? c.Template;
             // Values that don't parse or are out of range keep the stored value without any
             // message. The next number must be at least 1, payment days at least 0, and VAT at

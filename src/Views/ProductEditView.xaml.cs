@@ -86,8 +86,8 @@ public partial class ProductEditView : System.Windows.Controls.UserControl
                                 + "changez-les de type avant de le supprimer.";
             return;
         }
-        _main.Confirm("Supprimer le type", $"« {libelle} » sera retiré de la liste.", "Supprimer", destructive: true,
-            onYes: () => { Repo.DeleteProductKind(libelle); ChargerTypes(""); TxtKindStatus.Text = "✓ Type supprimé."; });
+        _main.Confirm("Supprimer le type", $"« {libelle} » sera retiré de la liste.", "Supprimer", danger: true,
+            onConfirm: () => { Repo.DeleteProductKind(libelle); ChargerTypes(""); TxtKindStatus.Text = "✓ Type supprimé."; });
     }
 
     // ---- Enregistrement -------------------------------------------------------

@@ -115,7 +115,7 @@ public partial class ProductsView : System.Windows.Controls.UserControl
         if (Grid.SelectedItem is not Product p) return;
         MainWindow.Ask("Supprimer le produit",
             $"« {p.Display} » sera supprimé. Les opportunités et abonnements liés perdront la référence produit.",
-            "Supprimer", destructive: true, onYes: () =>
+            "Supprimer", danger: true, onConfirm: () =>
             {
                 Repo.DeleteProduct(p.Id, p.Display);
                 Reload();

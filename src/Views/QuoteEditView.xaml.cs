@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SalesGUARD.Models;
+using SalesGUARD.Pdf;
 using SalesGUARD.Services;
 
 namespace SalesGUARD.Views;
