@@ -132,6 +132,20 @@ public partial class MainWindow : Window
         // Sauvegarde automatique (silencieuse)
         if (DbReady) { try { Db.AutoBackup(); } catch { } }
 
+        // Facturation automatique des abonnements échus (silencieuse en cas d'erreur)
+        if (DbReady)
+        {
+            try
+            {
+                var auto = AutoInvoice.RunDueSubscriptions();
+                if (auto.Any)
+                    Toast(Loc.T("S.Facturationautomatique"),
+                        auto.Created + " brouillon(s) de facture créé(s) :\n" + string.Join("\n", auto.Labels),
+                        NotifyKind.Success);
+            }
+            catch { }
+        }
+
         // Branding : nom + slogan de la société sur la barre latérale
         if (DbReady) ApplyBranding();
         Navigate("dashboard");
