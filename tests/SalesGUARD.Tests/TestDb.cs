@@ -21,10 +21,10 @@ public static class TestDb
     [ModuleInitializer]
     internal static void Isoler()
     {
-        Directory.CreateDirectory(Root);
+        // Le dossier doit exister : sinon GetFolderPath rend "" et les réglages partent dans le dossier courant.
+        Directory.CreateDirectory(Path.Combine(Root, "config"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
         Environment.SetEnvironmentVariable("HOME", Root);
-        Environment.SetEnvironmentVariable("APPDATA", Path.Combine(Root, "config"));
     }
 
     /// <summary>Dossier des réglages (lang.txt, backup.txt, location.txt…), comme le programme le calcule.</summary>
@@ -34,6 +34,9 @@ public static class TestDb
     /// <summary>Fait pointer Db sur un nouveau fichier dans son propre dossier, puis le migre.</summary>
     public static string Fresh()
     {
+        // Windows ignore XDG_CONFIG_HOME : on s'arrête plutôt que d'effacer les réglages de l'utilisateur.
+        if (!SettingsDir.StartsWith(Root))
+            throw new InvalidOperationException("Dossier de réglages hors du dossier de test : " + SettingsDir);
         SqliteConnection.ClearAllPools();
         if (Directory.Exists(SettingsDir)) Directory.Delete(SettingsDir, true);
         var dir = Path.Combine(Root, Guid.NewGuid().ToString("N"));
@@ -44,10 +47,9 @@ public static class TestDb
         return path;
     }
 
-    public static Client Client(string name, string status = "Prospect", string country = "France",
-        string email = "")
+    public static Client Client(string name, string status = "Prospect", string country = "France")
     {
-        var c = new Client { Name = name, Status = status, Country = country, Email = email };
+        var c = new Client { Name = name, Status = status, Country = country };
         Repo.SaveClient(c);
         return c;
     }
