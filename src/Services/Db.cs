@@ -159,7 +159,7 @@ public static class Db
         var dest = Path.Combine(BackupFolder, $"salesguard-{stamp}.db");
 
         using (var src = Open())
-        using (var dst = new SqliteConnection($"Data Source={dest}"))
+        using (var dst = new SqliteConnection($"Data Source={dest};Pooling=False"))
         {
             dst.Open();
             src.BackupDatabase(dst);

@@ -71,7 +71,7 @@ namespace SalesGUARD.Services
         {
             using var source = Db.Open();
             if (System.IO.File.Exists(destPath)) System.IO.File.Delete(destPath);
-            using var dest = new SqliteConnection($"Data Source={destPath}");
+            using var dest = new SqliteConnection($"Data Source={destPath};Pooling=False");
             dest.Open();
             source.BackupDatabase(dest);
         }
@@ -79,7 +79,7 @@ namespace SalesGUARD.Services
         /// <summary>Restaure la base depuis un fichier de sauvegarde.</summary>
         public static void Restore(string backupPath)
         {
-            using var source = new SqliteConnection($"Data Source={backupPath};Mode=ReadOnly");
+            using var source = new SqliteConnection($"Data Source={backupPath};Mode=ReadOnly;Pooling=False");
             source.Open();
             using var dest = Db.Open();
             source.BackupDatabase(dest);

@@ -190,8 +190,12 @@ public partial class ClientsView : UserControl, IQuickActions
         var dlg = new SaveFileDialog { FileName = "clients-" + DateTime.Now.ToString("yyyyMMdd") + ".csv", Filter = "CSV (*.csv)|*.csv" };
         if (dlg.ShowDialog() != true) return;
 
-        // UTF-8 with a byte order mark, so that spreadsheet tools read accented names correctly.
-        System.IO.File.WriteAllText(dlg.FileName, Repo.ClientsCsv(), new System.Text.UTF8Encoding(true));   // BOM pour l'accentuation
-        MainWindow.Toast("CrmGUARD", "Export terminé.", MainWindow.NotifyKind.Success);
+        try
+        {
+            // UTF-8 with a byte order mark, so that spreadsheet tools read accented names correctly.
+            System.IO.File.WriteAllText(dlg.FileName, Repo.ClientsCsv(), new System.Text.UTF8Encoding(true));   // BOM pour l'accentuation
+            MainWindow.Toast("CrmGUARD", "Export terminé.", MainWindow.NotifyKind.Success);
+        }
+        catch (Exception ex) { MainWindow.Toast("Export impossible", ex.Message, MainWindow.NotifyKind.Error); }
     }
 }

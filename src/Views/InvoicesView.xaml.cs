@@ -274,9 +274,9 @@ namespace SalesGUARD.Views
         }
 
         /// <summary>
-        /// Text fields are not quoted, so ";" is swapped for "," and line feeds for spaces to keep
-        /// one record per line with a fixed column count. A "\r" is left as is.
+        /// Text fields are not quoted, so ";" is swapped for ",", carriage returns are dropped and
+        /// line feeds become spaces to keep one record per line with a fixed column count.
         /// </summary>
-        private static string Csv(string? s) => (s ?? "").Replace(";", ",").Replace("\n", " ");
+        private static string Csv(string? s) => (s ?? "").Replace(";", ",").Replace("\r", "").Replace("\n", " ");
     }
 }

@@ -94,10 +94,14 @@ public partial class PipelineView : UserControl
     {
         var dlg = new SaveFileDialog { FileName = $"opportunites-{DateTime.Now:yyyyMMdd}.csv", Filter = "CSV (*.csv)|*.csv" };
         if (dlg.ShowDialog() != true) return;
-        // The UTF-8 byte order mark is written on purpose so that spreadsheet apps read accented
-        // characters correctly.
-        File.WriteAllText(dlg.FileName, Repo.OpportunitiesCsv(), new UTF8Encoding(true));
-        MainWindow.Toast("CrmGUARD", "Export terminé.", MainWindow.NotifyKind.Success);
+        try
+        {
+            // The UTF-8 byte order mark is written on purpose so that spreadsheet apps read accented
+            // characters correctly.
+            File.WriteAllText(dlg.FileName, Repo.OpportunitiesCsv(), new UTF8Encoding(true));
+            MainWindow.Toast("CrmGUARD", "Export terminé.", MainWindow.NotifyKind.Success);
+        }
+        catch (Exception ex) { MainWindow.Toast("Export impossible", ex.Message, MainWindow.NotifyKind.Error); }
     }
 
     public class StageColumn

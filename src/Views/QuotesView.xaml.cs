@@ -231,8 +231,8 @@ public partial class QuotesView : UserControl, IQuickActions
     }
 
     /// <summary>
-    /// Strips semicolons and line feeds so each text field stays in one cell and each quote on one
-    /// line; null becomes empty.
+    /// Strips semicolons, carriage returns and line feeds so each text field stays in one cell and
+    /// each quote on one line; null becomes empty.
     /// </summary>
-    private static string Csv(string s) => (s ?? "").Replace(";", ",").Replace("\n", " ");
+    private static string Csv(string s) => (s ?? "").Replace(";", ",").Replace("\r", "").Replace("\n", " ");
 }

@@ -13,10 +13,13 @@ public class SettingsTests : DbTest
         TestDb.Client("Gardé");
         var copie = Path.Combine(TestDb.Root, Guid.NewGuid() + ".db");
         DbMaintenance.Backup(copie);
+        TestDb.Client("Sauvegardé ensuite");
+        // Une seconde sauvegarde au même chemin remplace la première.
+        DbMaintenance.Backup(copie);
         TestDb.Client("Après la sauvegarde");
 
         DbMaintenance.Restore(copie);
-        Assert.Equal(new[] { "Gardé" }, Repo.Clients().Select(c => c.Name));
+        Assert.Equal(new[] { "Gardé", "Sauvegardé ensuite" }, Repo.Clients().Select(c => c.Name).Order());
 
         Assert.Empty(DbMaintenance.IntegrityCheck());
         var (_, apres) = DbMaintenance.Compress();
