@@ -195,10 +195,10 @@ public partial class MainWindow : Window
             // other language, then the app folder in the current language. For English that is
             // docs/CrmGUARD-Guide-EN.html, then docs/CrmGUARD-Guide-FR.html, then
             // CrmGUARD-Guide-EN.html.
-            string ci(string l) => Path.Combine(dir, "docs", $"CrmGUARD-Guide-{l}.html");
+            string guide(string l) => Path.Combine(dir, "docs", $"CrmGUARD-Guide-{l}.html");
 
-            var file = ci(primaryLang);
-            if (!File.Exists(file)) file = ci(secondaryLang);
+            var file = guide(primaryLang);
+            if (!File.Exists(file)) file = guide(secondaryLang);
             if (!File.Exists(file)) file = Path.Combine(dir, $"CrmGUARD-Guide-{primaryLang}.html");
 
             // UseShellExecute opens the file with its associated program. On .NET it defaults to

@@ -81,7 +81,7 @@ public static class AutoInvoice
     // devise, taux de TVA et délai de paiement de la société.
     private static Invoice NewDraft(Company company, Client? client, string fallbackName)
     {
-        var inv = new Invoice
+        return new Invoice
         {
             ClientId = client?.Id,
             ClientName = client?.Name ?? fallbackName,
@@ -94,7 +94,6 @@ public static class AutoInvoice
             Date = System.DateTime.Today,
             DueDate = System.DateTime.Today.AddDays(company.PaymentDays <= 0 ? 30 : company.PaymentDays)
         };
-        return inv;
     }
 
     private static bool TriggerAllows(Company c, bool forOpportunity)

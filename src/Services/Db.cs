@@ -195,13 +195,13 @@ public static class Db
     /// </summary>
     public static List<(string path, System.DateTime date, long size)> Backups()
     {
-        var list = new List<(string, System.DateTime, long)>();
+        var list = new List<(string path, System.DateTime date, long size)>();
         try
         {
             foreach (var f in new DirectoryInfo(BackupFolder)
                          .GetFiles("salesguard-*.db"))
                 list.Add((f.FullName, f.LastWriteTime, f.Length));
-            list.Sort((a, b) => b.Item2.CompareTo(a.Item2));
+            list.Sort((a, b) => b.date.CompareTo(a.date));
         }
         catch { }
         return list;

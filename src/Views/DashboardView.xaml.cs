@@ -147,7 +147,7 @@ public partial class DashboardView : UserControl
             // The ring is drawn as one thick circle stroke centred on the mid radius: diameter
             // RExt + RInt = 150 and stroke width RExt - RInt = 34, so the stroke spans radii 58 to
             // 92, matching the arcs drawn for several products.
-            var disque = new Ellipse { Width = 150, Height = 150, Stroke = rows[0].Brush, StrokeThickness = RExt - RInt, Fill = Brushes.Transparent };
+            var disque = new Ellipse { Width = RExt + RInt, Height = RExt + RInt, Stroke = rows[0].Brush, StrokeThickness = RExt - RInt, Fill = Brushes.Transparent };
             // The stroke straddles the ellipse edge, so the ellipse is placed by its mid radius:
             // 98 - 75 = 23 on each axis.
             Canvas.SetLeft(disque, Cx - (RExt + RInt) / 2);

@@ -40,16 +40,14 @@ public partial class SettingsView : UserControl
         {
             DbStatusCard.Background = new SolidColorBrush(Color.FromRgb(236, 247, 239));
             DbStatusCard.BorderBrush = new SolidColorBrush(Color.FromRgb(46, 160, 67));
-            var dark = new SolidColorBrush(Color.FromRgb(30, 122, 51));
-            TxtDbStatus.Foreground = dark;
+            TxtDbStatus.Foreground = new SolidColorBrush(Color.FromRgb(30, 122, 51));
             TxtDbStatus.Text = Loc.T("DB.Connected");
         }
         else
         {
             DbStatusCard.Background = new SolidColorBrush(Color.FromRgb(251, 236, 236));
             DbStatusCard.BorderBrush = new SolidColorBrush(Color.FromRgb(196, 48, 43));
-            var dark = new SolidColorBrush(Color.FromRgb(165, 36, 32));
-            TxtDbStatus.Foreground = dark;
+            TxtDbStatus.Foreground = new SolidColorBrush(Color.FromRgb(165, 36, 32));
             TxtDbStatus.Text = Loc.T("DB.Error");
         }
         DbStatusCard.BorderThickness = new Thickness(1);
@@ -80,13 +78,12 @@ public partial class SettingsView : UserControl
     {
         // Size is bytes converted to megabytes with one decimal, e.g. 5 505 024 bytes / 1024 /
         // 1024 = 5.25, shown as "5,3 Mo" or "5.3 Mo" depending on culture.
-        var list = Db.Backups().Select(b => new BackupRow
+        GridBackups.ItemsSource = Db.Backups().Select(b => new BackupRow
         {
-            Path = b.Item1,
-            When = b.Item2.ToString("dd/MM/yyyy HH:mm:ss"),
-            Size = (b.Item3 / 1024.0 / 1024.0).ToString("N1") + " Mo",
+            Path = b.path,
+            When = b.date.ToString("dd/MM/yyyy HH:mm:ss"),
+            Size = (b.size / 1024.0 / 1024.0).ToString("N1") + " Mo",
         }).ToList();
-        GridBackups.ItemsSource = list;
     }
 
     void UpdateBackupNote()

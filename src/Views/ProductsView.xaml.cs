@@ -6,7 +6,7 @@ using SalesGUARD.Services;
 
 namespace SalesGUARD.Views;
 
-public partial class ProductsView : System.Windows.Controls.UserControl
+public partial class ProductsView : UserControl
 {
     /// <summary>
     /// Paged list of products with text search and a kind filter whose first entry means no filter.
@@ -22,8 +22,7 @@ public partial class ProductsView : System.Windows.Controls.UserControl
         // until the single Reload at the end.
         Loaded += (_, _) =>
         {
-            var kinds = new[] { TOUS }.Concat(Repo.ProductKinds()).ToList();
-            FKind.ItemsSource = kinds;
+            FKind.ItemsSource = new[] { TOUS }.Concat(Repo.ProductKinds()).ToList();
             FKind.SelectedIndex = 0;
             FPageSize.ItemsSource = new[] { 25, 50, 100, 200 };
             FPageSize.SelectedItem = _pager.PageSize;
